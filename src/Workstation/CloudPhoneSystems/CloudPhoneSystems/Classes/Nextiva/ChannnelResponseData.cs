@@ -1,0 +1,17 @@
+using System;
+using System.Xml.Serialization;
+
+namespace CloudPhoneSystems.Classes.Nextiva
+{
+    [Serializable]
+    [XmlType("Channel")]
+    [XmlRoot(ElementName = "Channel", Namespace = "http://schema.broadsoft.com/xsi", IsNullable = false)]
+    public class ChannelResponseData
+    {
+        [XmlElement("channelId")]
+        public string ChannelId { get; set; }
+
+        [XmlElement("exires")]
+        public int Expires { get; set; }
+    }
+}
