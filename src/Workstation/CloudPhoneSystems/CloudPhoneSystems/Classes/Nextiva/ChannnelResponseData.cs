@@ -11,7 +11,7 @@ namespace CloudPhoneSystems.Classes.Nextiva
         [XmlElement("channelId")]
         public string ChannelId { get; set; }
 
-        [XmlElement("exires")]
+        [XmlElement("expires")]
         public int Expires { get; set; }
     }
 }

@@ -1,0 +1,9 @@
+namespace Entities.CallCenter.Classes
+{
+    public enum CallDirection
+    {
+        Inbound,
+        Outbound,
+        Both
+    }
+}
