@@ -6,7 +6,7 @@ namespace CloudPhoneSystems.Classes.Nextiva
 {
     class CreateHttpRequest
     {
-        private const string BASEURL = "https://cp2.nextiva.com/";
+        private static readonly string BASEURL = System.Configuration.ConfigurationManager.AppSettings["NextivaUrl"] ?? "https://cp2.nextiva.com/";
         public static HttpWebRequest WithPostMethod(string url, string login, string password)
         {
             return CreateRequest(login, password, url, "POST");
