@@ -1,5 +1,5 @@
 // Stand-in for the cloud phone services: serves BroadWorks XSI actions (Nextiva) on calls kept in memory,
-// and lets a person or a test play the far end: ring a user, answer a call, hang it up.
+// RingCentral's side is in Server.RingCentral.cs; it lets a person or a test play the far end: ring a user, answer a call, hang it up.
 // Start: PhoneServer.exe <port> <login>:<password> ...
 using System;
 using System.Collections.Generic;
@@ -12,11 +12,11 @@ using System.Threading;
 
 namespace PhoneServer
 {
-    public class Server
+    public partial class Server
     {
         private readonly TcpListener _listener;
         private readonly Dictionary<string, string> _users;
-        private readonly List<Call> _calls = new List<Call>();
+        public readonly List<Call> Calls = new List<Call>();
         private int _lastId;
 
         public Server(int port, Dictionary<string, string> users)
@@ -54,6 +54,11 @@ namespace PhoneServer
         public void Stop()
         {
             _listener.Stop();
+            lock (_subscriptions)
+            {
+                _subscriptions.Clear();
+                Monitor.PulseAll(_subscriptions);
+            }
         }
 
         // System.Web's HttpUtility is not used: on Mono it takes over the process's configuration.
@@ -74,8 +79,7 @@ namespace PhoneServer
                 {
                     Method = lines[0].Split(' ')[0],
                     Path = target.AbsolutePath.Trim('/').Split('/'),
-                    Query = target.Query.TrimStart('?').Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split(new[] { '=' }, 2))
-                        .ToDictionary(p => WebUtility.UrlDecode(p[0]), p => WebUtility.UrlDecode(p.Length > 1 ? p[1] : string.Empty)),
+                    Query = Parse(target.Query.TrimStart('?')),
                     Headers = lines.Skip(1).Select(l => l.Split(new[] { ':' }, 2)).ToDictionary(h => h[0].ToLowerInvariant(), h => h[1].Trim()),
                     Status = 200
                 };
@@ -117,6 +121,8 @@ namespace PhoneServer
                     return Change(query["call"], null);
                 case "com.broadsoft.xsi-actions":
                     return Xsi(exchange);
+                case "restapi":
+                    return RingCentral(exchange);
             }
 
             exchange.Status = 404;
@@ -135,11 +141,11 @@ namespace PhoneServer
                 return string.Empty;
             }
 
-            lock (_calls)
+            lock (Calls)
             {
                 if (path.Length == 5)
                     return "<?xml version=\"1.0\" encoding=\"UTF-8\"?><Calls xmlns=\"http://schema.broadsoft.com/xsi\">"
-                        + string.Concat(_calls.Where(c => c.User == login).Select(c => string.Format("<call><callId>{0}</callId><userId>{1}</userId></call>", c.Id, login)))
+                        + string.Concat(Calls.Where(c => c.User == login).Select(c => string.Format("<call><callId>{0}</callId><userId>{1}</userId></call>", c.Id, login)))
                         + "</Calls>";
 
                 if (path[5] == "new")
@@ -148,7 +154,7 @@ namespace PhoneServer
                     return Add(login, "Originator", exchange.Query["address"], string.Empty, string.Empty).Id;
                 }
 
-                var call = _calls.FirstOrDefault(c => c.User == login && c.Id == path[5]);
+                var call = Calls.FirstOrDefault(c => c.User == login && c.Id == path[5]);
                 if (call == null)
                 {
                     exchange.Status = 404;
@@ -160,6 +166,12 @@ namespace PhoneServer
             }
         }
 
+        private static Dictionary<string, string> Parse(string form)
+        {
+            return form.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split(new[] { '=' }, 2))
+                .ToDictionary(p => WebUtility.UrlDecode(p[0]), p => WebUtility.UrlDecode(p.Length > 1 ? p[1] : string.Empty));
+        }
+
         private static string Header(Exchange exchange, string name)
         {
             string value;
@@ -169,8 +181,8 @@ namespace PhoneServer
         private Call Add(string user, string personality, string number, string name, string own)
         {
             var call = new Call { Id = "call" + Interlocked.Increment(ref _lastId), User = user, Personality = personality, State = "Alerting", Number = number, Name = name ?? string.Empty, Own = own ?? string.Empty };
-            lock (_calls)
-                _calls.Add(call);
+            lock (Calls)
+                Calls.Add(call);
             Changed(call);
             return call;
         }
@@ -178,12 +190,12 @@ namespace PhoneServer
         private string Change(string id, string state)
         {
             Call call;
-            lock (_calls)
+            lock (Calls)
             {
-                call = _calls.First(c => c.Id == id);
+                call = Calls.First(c => c.Id == id);
                 call.State = state;
                 if (state == null)
-                    _calls.Remove(call);
+                    Calls.Remove(call);
             }
 
             Changed(call);
@@ -193,6 +205,7 @@ namespace PhoneServer
         private void Changed(Call call)
         {
             Console.WriteLine("{0} of {1}: {2} {3} {4} {5}", call.Id, call.User, call.Personality, call.Number, call.Name, call.State ?? "hung up");
+            Notify(call);
         }
     }
 }

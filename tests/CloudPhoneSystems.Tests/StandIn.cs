@@ -20,6 +20,7 @@ namespace CloudPhoneSystems.Tests
         {
             var server = new Server(9100, new Dictionary<string, string> { { "heartbeat", "pw" }, { "rules", "pw" }, { "ringout", "pw" }, { "wrong", "pw" } });
             server.Start();
+            ServicePointManager.FindServicePoint(new Uri(Url)).ConnectionLimit = 20;
             return server;
         }
 

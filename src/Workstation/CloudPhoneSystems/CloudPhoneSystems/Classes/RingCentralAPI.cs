@@ -36,7 +36,7 @@ namespace CloudPhoneSystems.Classes
 
         public RingCentralAPI()
         {
-            _sdk = new SDK("YOUR_APP_KEY", "YOUR_APP_SECRET", "https://platform.ringcentral.com/", "IMS4", "1");
+            _sdk = new SDK("YOUR_APP_KEY", "YOUR_APP_SECRET", System.Configuration.ConfigurationManager.AppSettings["RingCentralUrl"] ?? "https://platform.ringcentral.com/", "IMS4", "1");
             _notificationLog = LogMethods.CreateLog("RingCentralNotification");
             _callConnectedLog = LogMethods.CreateLog("RingCentralCallConnected");
             _authenticatedLog = LogMethods.CreateLog("RingCentralAuthenticated");
