@@ -62,17 +62,17 @@ namespace PhoneServer
                 return JsonConvert.SerializeObject(new { id = Add(Extension, "Originator", (string)body.SelectToken("to.phoneNumber"), string.Empty, (string)body.SelectToken("from.phoneNumber")).Id });
             }
 
-            var id = Guid.NewGuid().ToString("N");
             lock (_subscriptions)
             {
                 if (path == "restapi/v1.0/subscription")
                 {
-                    _subscriptions[id] = new List<string>();
-                    return JsonConvert.SerializeObject(new { id, deliveryMode = new { transportType = "PubNub", address = "/restapi/v1.0/subscription/" + id + "/notifications" } });
+                    var created = Guid.NewGuid().ToString("N");
+                    _subscriptions[created] = new List<string>();
+                    return JsonConvert.SerializeObject(new { id = created, deliveryMode = new { transportType = "PubNub", address = "/restapi/v1.0/subscription/" + created + "/notifications" } });
                 }
 
                 // subscription/{id}/notifications waits up to 20 s for a notification.
-                id = exchange.Path.Length > 3 ? exchange.Path[3] : string.Empty;
+                var id = exchange.Path.Length > 3 ? exchange.Path[3] : string.Empty;
                 List<string> queue;
                 if (exchange.Path.Length == 5 && _subscriptions.TryGetValue(id, out queue) && queue.Count == 0)
                     Monitor.Wait(_subscriptions, 20000);

@@ -1,5 +1,6 @@
-// Stand-in for the cloud phone services: serves BroadWorks XSI actions (Nextiva) on calls kept in memory,
-// RingCentral's side is in Server.RingCentral.cs; it lets a person or a test play the far end: ring a user, answer a call, hang it up.
+// Stand-in for the cloud phone services: serves BroadWorks XSI actions (Nextiva) on calls kept in memory
+// (RingCentral's side is in Server.RingCentral.cs), and lets a person or a test play the far end: ring a user,
+// answer a call, hang it up.
 // Start: PhoneServer.exe <port> <login>:<password> ...
 using System;
 using System.Collections.Generic;

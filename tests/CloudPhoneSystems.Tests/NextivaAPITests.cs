@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Text.RegularExpressions;
 using System.Threading;
 using CloudPhoneSystems.Classes;
 using Entities.CallCenter.Classes;
@@ -62,8 +61,7 @@ namespace CloudPhoneSystems.Tests
             var api = Connect("ringout", "pw");
             api.RingOut("(555) 123-4567");
 
-            var calls = StandIn.Get("com.broadsoft.xsi-actions/v2.0/user/ringout/calls", "ringout:pw");
-            StandIn.Get("answer?call=" + Regex.Match(calls, "<callId>(.*?)</callId>").Groups[1].Value);
+            StandIn.Get("answer?call=" + StandIn.Server.Calls.Last().Id);
             api.GetActiveCalls(true);
             Assert.Equal(CallDirection.Outbound, _notified.Single().CallDirection);
             Assert.Equal("tel:5551234567", _notified.Single().PhoneNumber);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Reflection;
-using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using PhoneServer;
@@ -24,14 +23,10 @@ namespace CloudPhoneSystems.Tests
             return server;
         }
 
-        public static string Get(string path, string credentials = null)
+        public static string Get(string path)
         {
             using (var client = new WebClient())
-            {
-                if (credentials != null)
-                    client.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(credentials));
                 return client.DownloadString(Url + path);
-            }
         }
 
         public static string Ring(string user)
