@@ -56,6 +56,29 @@ namespace CloudPhoneSystems.Tests
         }
 
         [Fact]
+        public void ACallListLongerThanOneReadIsReadToItsEnd()
+        {
+            var api = Connect("busy", "pw");
+            for (var i = 0; i < 200; i++)
+                StandIn.Ring("busy");
+            StandIn.Get("answer?call=" + StandIn.Ring("busy"));
+            api.GetActiveCalls(true);
+            Assert.Single(_notified);
+        }
+
+        [Fact]
+        public void DisposeStopsTheHeartbeat()
+        {
+            var api = new NextivaAPI { OnConnect = () => { }, OnNotify = _notified.Add };
+            api.Connect("disposed", "pw", null, null, false);
+            api.Dispose();
+            Thread.Sleep(1000);
+            StandIn.Get("answer?call=" + StandIn.Ring("disposed"));
+            Thread.Sleep(5500);
+            Assert.Empty(_notified);
+        }
+
+        [Fact]
         public void RingOutPlacesAnOutboundCallToTheNumberWithoutFormatting()
         {
             var api = Connect("ringout", "pw");

@@ -17,7 +17,7 @@ namespace CloudPhoneSystems.Tests
 
         public static Server Start()
         {
-            var server = new Server(9100, new Dictionary<string, string> { { "heartbeat", "pw" }, { "rules", "pw" }, { "ringout", "pw" }, { "wrong", "pw" } });
+            var server = new Server(9100, new Dictionary<string, string> { { "heartbeat", "pw" }, { "rules", "pw" }, { "ringout", "pw" }, { "wrong", "pw" }, { "busy", "pw" }, { "disposed", "pw" } });
             server.Start();
             ServicePointManager.FindServicePoint(new Uri(Url)).ConnectionLimit = 20;
             return server;

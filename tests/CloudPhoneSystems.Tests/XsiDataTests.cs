@@ -23,6 +23,10 @@ namespace CloudPhoneSystems.Tests
             Assert.Equal("Ann Lee", inbound.CallerName);
             Assert.Equal(CallDirection.Outbound, new CallEventData(Event("CallOriginatedEvent")).CallDirection);
             Assert.Equal(CallDirection.Both, new CallEventData(Event("CallReleasedEvent")).CallDirection);
+
+            var noCall = new CallEventData("<xsi:Event xmlns:xsi=\"http://schema.broadsoft.com/xsi\"><xsi:eventID>e-2</xsi:eventID></xsi:Event>");
+            Assert.Equal(string.Empty, noCall.PhoneNumber);
+            Assert.Equal(string.Empty, noCall.CallerName);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -183,13 +184,11 @@ namespace CloudPhoneSystems.Classes
                         throw new Exception("Unable to retrieve call details");
 
                     var stream = response.GetResponseStream();
-                    var byteArray = new Byte[8192];
                     var builder = new StringBuilder();
 
                     if (stream != null)
                     {
-                        var read = stream.Read(byteArray, 0, byteArray.Length);
-                        builder.Append(Encoding.UTF8.GetString(byteArray, 0, read));
+                        builder.Append(new StreamReader(stream, Encoding.UTF8).ReadToEnd());
 
                         var doc = new XmlDocument();
                         doc.LoadXml(builder.ToString());
@@ -266,13 +265,11 @@ namespace CloudPhoneSystems.Classes
 
                     var stream = response.GetResponseStream();
 
-                    var byteArray = new Byte[8192];
                     var builder = new StringBuilder();
 
                     if (stream != null)
                     {
-                        var read = stream.Read(byteArray, 0, byteArray.Length);
-                        builder.Append(Encoding.UTF8.GetString(byteArray, 0, read));
+                        builder.Append(new StreamReader(stream, Encoding.UTF8).ReadToEnd());
 
                         var doc = new XmlDocument();
                         doc.LoadXml(FixXmlFormatting(builder.ToString()));
@@ -343,7 +340,7 @@ namespace CloudPhoneSystems.Classes
 
         public void Dispose()
         {
-            
+            _sendHeartbeats = false;
         }
 
 

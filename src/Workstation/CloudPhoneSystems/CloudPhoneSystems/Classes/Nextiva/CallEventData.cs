@@ -81,7 +81,7 @@ namespace CloudPhoneSystems.Classes.Nextiva
         {
             get
             {
-                var addressNode = RemotePartyElement.Element(_xsiNamespace + "address");
+                var addressNode = RemotePartyElement?.Element(_xsiNamespace + "address");
                 if (addressNode == null)
                     return string.Empty;
 
@@ -94,7 +94,7 @@ namespace CloudPhoneSystems.Classes.Nextiva
         {
             get
             {
-                var callerNode = RemotePartyElement.Element(_xsiNamespace + "name");
+                var callerNode = RemotePartyElement?.Element(_xsiNamespace + "name");
                 if (callerNode == null)
                     return string.Empty;
 
