@@ -8,13 +8,13 @@ namespace CloudPhoneSystems.Classes.Nextiva
     {
         private readonly XNamespace _xsiNamespace;
         private readonly XElement _rootNode;
-        private readonly XNamespace _defaultNamespace;
+        private readonly XNamespace _schemaInstanceNamespace;
 
         public CallEventData(string data)
         {
             var xmlData = XDocument.Parse(data);
             _xsiNamespace = "http://schema.broadsoft.com/xsi";
-            _defaultNamespace = "http://www.w3.org/2001/XMLSchema-instance";
+            _schemaInstanceNamespace = "http://www.w3.org/2001/XMLSchema-instance";
             _rootNode = xmlData.Root;
         }
 
@@ -30,9 +30,9 @@ namespace CloudPhoneSystems.Classes.Nextiva
         {
             get
             {
-                var evenIdNode = _rootNode.Element(_xsiNamespace + "eventID");
-                if (evenIdNode != null)
-                    return evenIdNode.Value;
+                var eventIdNode = _rootNode.Element(_xsiNamespace + "eventID");
+                if (eventIdNode != null)
+                    return eventIdNode.Value;
                 else
                     return string.Empty;
             }
@@ -45,7 +45,7 @@ namespace CloudPhoneSystems.Classes.Nextiva
                 var eventData = _rootNode.Element(_xsiNamespace + "eventData");
                 if (eventData != null)
                 {
-                    var typeAtt = eventData.Attribute(_defaultNamespace + "type");
+                    var typeAtt = eventData.Attribute(_schemaInstanceNamespace + "type");
                     if (typeAtt == null)
                         return CallDirection.Both;
 
