@@ -94,7 +94,7 @@ namespace CloudPhoneSystems.Classes
 
         private void StartSendingHeartbeat()
         {
-            Task.Factory.StartNew(async () =>
+            Task.Factory.StartNew(() =>
                 {
                     while (_sendHeartbeats)
                     {
@@ -152,7 +152,7 @@ namespace CloudPhoneSystems.Classes
             return subscriptionRequest;
         }
         
-        #region IClouldPhoneSystem
+        #region ICloudPhoneSystem
         public void RingOut(string phoneNumber)
         {
             
@@ -176,22 +176,20 @@ namespace CloudPhoneSystems.Classes
         {
             try
             {
-                var callDetails = CreateHttpRequest.WithGetMethod(string.Format("com.broadsoft.xsi-actions/v2.0/user/{0}/calls/{1}?allowDetatched=false", _login, activeCall.ID), _login, _password);
+                var webRequest = CreateHttpRequest.WithGetMethod(string.Format("com.broadsoft.xsi-actions/v2.0/user/{0}/calls/{1}?allowDetatched=false", _login, activeCall.ID), _login, _password);
 
-                using (var response = callDetails.GetResponse() as HttpWebResponse)
+                using (var response = webRequest.GetResponse() as HttpWebResponse)
                 {
                     if (response != null && response.StatusCode != HttpStatusCode.OK)
                         throw new Exception("Unable to retrieve call details");
 
                     var stream = response.GetResponseStream();
-                    var builder = new StringBuilder();
-
                     if (stream != null)
                     {
-                        builder.Append(new StreamReader(stream, Encoding.UTF8).ReadToEnd());
+                        var xml = new StreamReader(stream, Encoding.UTF8).ReadToEnd();
 
                         var doc = new XmlDocument();
-                        doc.LoadXml(builder.ToString());
+                        doc.LoadXml(xml);
                         var stateNodes = doc.GetElementsByTagName("state");
                         if (stateNodes.Item(0).InnerText != "Active")
                             return;
@@ -203,11 +201,11 @@ namespace CloudPhoneSystems.Classes
                         {
                             Trace.WriteLine(node.GetChildByName("name") == null ? string.Empty : node.GetChildByName("name").InnerText);
                             Trace.WriteLine(node.GetChildByName("address").InnerText);
-                            LogMethods.AppendToLog(_notificationLog, builder.ToString());
+                            LogMethods.AppendToLog(_notificationLog, xml);
                             if (OnNotify == null)
                                 return;
 
-                            var callData = new Entities.CallCenter.Classes.CallData();
+                            var callData = new CallData();
                             
                             switch (directionNodes.Item(0).InnerText)
                             {
@@ -265,14 +263,12 @@ namespace CloudPhoneSystems.Classes
 
                     var stream = response.GetResponseStream();
 
-                    var builder = new StringBuilder();
-
                     if (stream != null)
                     {
-                        builder.Append(new StreamReader(stream, Encoding.UTF8).ReadToEnd());
+                        var xml = new StreamReader(stream, Encoding.UTF8).ReadToEnd();
 
                         var doc = new XmlDocument();
-                        doc.LoadXml(FixXmlFormatting(builder.ToString()));
+                        doc.LoadXml(FixXmlFormatting(xml));
                         var callNodes = doc.GetElementsByTagName("call");
                         foreach (XmlNode node in callNodes)
                         {
@@ -293,8 +289,8 @@ namespace CloudPhoneSystems.Classes
 
         public string FixXmlFormatting(string xml)
         {
-            string strXMLToReplace = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>";
-            return xml.Replace(strXMLToReplace, "").Insert(0, "<?xml version=\"1.0\" encoding=\"UTF-8\"?>"); ;
+            string xmlDeclaration = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>";
+            return xml.Replace(xmlDeclaration, "").Insert(0, xmlDeclaration);
         }
 
         private void AddActiveCall(string id, Guid trackingUID)
