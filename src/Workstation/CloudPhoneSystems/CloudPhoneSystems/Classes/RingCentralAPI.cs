@@ -139,7 +139,6 @@ namespace CloudPhoneSystems.Classes
 
         public void RingOut(String phoneNumber)
         {
-            String to = phoneNumber;
             var bodyParams = new
             {
                 from = new
@@ -148,7 +147,7 @@ namespace CloudPhoneSystems.Classes
                 },
                 to = new
                 {
-                    phoneNumber = to
+                    phoneNumber = phoneNumber
                 },
                 callerId = new
                 {
@@ -161,7 +160,7 @@ namespace CloudPhoneSystems.Classes
 
             Request req = new Request("restapi/v1.0/account/~/extension/~/ringout", json);
             
-            ApiResponse ret = _sdk.Platform.Post(req);
+            _sdk.Platform.Post(req);
         }
 
         public void Dispose()
